@@ -1,0 +1,17 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Obsolete("Use AddRhinoBuild2Command instead")]
+  [Serializable]
+  public class AddRhinoBuildCommand : Command
+  {
+    public string Name { get; set; }
+    public DateTime CoreTimeStamp { get; set; }
+    public string CommitHash { get; set; }
+    public string RhinoSvnVersion { get; set; }
+    public int RhinoVersion { get; set; }
+    public DateTime PublishTime { get; set; }
+    public bool Signed { get; set; }
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Obsolete("Use AddRhinoBuild2Response instead")]
+  [Serializable]
+  public class AddRhinoBuildResponse : Response
+  {
+    public int Id { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class CheckEmailExistsCommand : Command
+  {
+    public string Email { get; set; }
+  }
+}

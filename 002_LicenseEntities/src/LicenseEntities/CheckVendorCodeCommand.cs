@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class CheckVendorCodeCommand : Command
+  {
+    public string VendorCode { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class CheckVendorCodeResponse : Response
+  {
+    public bool Result { get; set; }
+  }
+}

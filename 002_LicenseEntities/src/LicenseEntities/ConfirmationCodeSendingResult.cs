@@ -1,0 +1,9 @@
+namespace LicenseEntities
+{
+    public enum ConfirmationCodeSendingResult
+    {
+        NotSent,
+        SentToUser,
+        SentToLicenseHandler,
+    }
+}

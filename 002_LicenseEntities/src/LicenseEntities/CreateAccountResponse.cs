@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class CreateAccountResponse : Response
+  {
+    public UserCreationResult Result { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GeVendorCodeForVendorIdCommand : Command
+  {
+    public int VendorId;
+  }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetCurrentRhinoBuilds2Response : Response
+  {
+    public IEnumerable<RhinoBuild2> Result { get; set; }
+  }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetCurrentUserInfoCommand : Command
+  {
+    public GetCurrentUserInfoCommand()
+    {
+    }
+  }
+}

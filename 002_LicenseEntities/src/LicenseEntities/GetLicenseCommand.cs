@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetLicenseCommand : Command
+  {
+    public string Version { get; set; }
+  }
+}

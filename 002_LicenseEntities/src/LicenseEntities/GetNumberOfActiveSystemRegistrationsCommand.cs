@@ -1,0 +1,12 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetNumberOfActiveSystemRegistrationsCommand : Command
+  {
+    public GetNumberOfActiveSystemRegistrationsCommand()
+    {
+    }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetNumberOfActiveSystemRegistrationsResponse : Response
+  {
+    public int Result { get; set; }
+  }
+}

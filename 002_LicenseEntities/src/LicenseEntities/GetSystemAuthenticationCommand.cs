@@ -1,0 +1,12 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetSystemAuthenticationCommand : Command
+  {
+    public GetSystemAuthenticationCommand()
+    {
+    }
+  }
+}

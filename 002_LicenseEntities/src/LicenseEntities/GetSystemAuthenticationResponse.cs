@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetSystemAuthenticationResponse : Response
+  {
+    public SystemAuthenticationLevel Result { get; set; }
+  }
+}

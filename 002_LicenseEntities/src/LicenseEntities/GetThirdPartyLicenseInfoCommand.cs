@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace LicenseEntities
+{
+    [System.Serializable]
+    public class GetThirdPartyLicenseInfoCommand : Command
+    {
+        public IEnumerable<ThirdPartyLicenseInfo> UsedPackages { get; set; }
+    }
+}

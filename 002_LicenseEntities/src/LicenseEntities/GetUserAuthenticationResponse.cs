@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetUserAuthenticationResponse : Response
+  {
+    public UserAuthenticationLevel Result { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetUserLicenseRawEndDateResponse : Response
+  {
+    public DateTime? EndDate { get; set; }
+  }
+}

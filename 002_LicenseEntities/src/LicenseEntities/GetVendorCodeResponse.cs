@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetVendorCodeResponse : Response
+  {
+    public string VendorCode { get; set; }
+  }
+}

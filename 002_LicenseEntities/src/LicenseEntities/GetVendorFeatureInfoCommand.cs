@@ -1,0 +1,14 @@
+using System;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetVendorFeatureInfoCommand : Command
+  {
+    public GetVendorFeatureInfoCommand()
+    {
+    }
+  }
+
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetVendorIdForVendorCodeCommand : Command
+  {
+    public string VendorCode;
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetVendorInformationResponse : Response
+  {
+    public Vendor Vendor { get; set; }
+  }
+}

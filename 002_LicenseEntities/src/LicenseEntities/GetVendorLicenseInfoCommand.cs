@@ -1,0 +1,13 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class GetVendorLicenseInfoCommand : Command
+  {
+    public GetVendorLicenseInfoCommand()
+    {
+    }
+  }
+
+}

@@ -1,0 +1,11 @@
+namespace LicenseEntities
+{
+    public enum LicenseResult
+    {
+        UserNotAuthenticated,
+        SystemNotAuthenticated,
+        LicenseExpired,
+        Failed,
+        Success
+    }
+}

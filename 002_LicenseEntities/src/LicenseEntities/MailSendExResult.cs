@@ -1,0 +1,11 @@
+namespace LicenseEntities
+{
+    public enum MailSendExResult
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        UserAlreadyConfirmed,
+        SuccessSentToUser,
+        ConfirmationPendingByLicenseHandler
+    }
+}

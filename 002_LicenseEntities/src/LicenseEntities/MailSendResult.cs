@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum MailSendResult
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        UserAlreadyConfirmed,
+        Success
+    }
+}

@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum PasswordChangeMailSendResult
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        MailAlreadySent,
+        Success
+    }
+}

@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum PasswordChangeResult
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        InvalidConfirmationCode,
+        Success
+    }
+}

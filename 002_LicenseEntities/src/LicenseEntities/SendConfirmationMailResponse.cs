@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class SendConfirmationMailResponse : Response
+  {
+    public MailSendResult Result { get; set; }
+  }
+}

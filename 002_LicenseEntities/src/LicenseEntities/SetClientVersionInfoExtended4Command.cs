@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class SetClientVersionInfoExtended4Command : Command
+  {
+    public string WindowsVersion { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class SetLicenseDurationCommand : Command
+  {
+    public int LicenseDuration { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class SetVendorCodeResponse : Response
+  {
+    public SetVendorCodeResult Result { get; set; }
+  }
+}

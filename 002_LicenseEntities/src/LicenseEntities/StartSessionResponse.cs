@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class StartSessionResponse : Response
+  {
+    public Guid Result { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum SystemAuthenticationLevel
+    {
+        UserNotAuthenticated,
+        UnknownSystemId,
+        AccountDeactivated,
+        Success
+    }
+}

@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum SystemRegistrationResult
+    {
+        UserNotAuthenticated,
+        AccountDeactivated,
+        NoRegistrationsRemaining,
+        Success,
+    }
+}

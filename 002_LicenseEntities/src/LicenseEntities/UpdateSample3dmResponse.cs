@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class UpdateSample3dmResponse : Response
+  {
+    public bool Success { get; set; }
+  }
+}

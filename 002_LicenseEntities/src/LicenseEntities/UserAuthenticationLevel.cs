@@ -1,0 +1,11 @@
+namespace LicenseEntities
+{
+    public enum UserAuthenticationLevel
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        NotConfirmed,
+        Success,
+        EvaluationExpired
+    }
+}

@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum UserConfirmationResult
+    {
+        AccountDeactivated,
+        InvalidCredentials,
+        InvalidConfirmationCode,
+        Success
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+    [Serializable]
+    public class DeleteRhinoBuildTokenResponse : Response
+    {
+        public bool Success { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace LicenseEntities
+{
+    [Serializable]
+    public class GetRhinoBuildTokensCommand : Command
+    {
+    }
+}

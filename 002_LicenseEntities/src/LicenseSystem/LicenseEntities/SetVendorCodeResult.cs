@@ -1,0 +1,9 @@
+namespace LicenseEntities
+{
+    public enum SetVendorCodeResult
+    {
+        Success,
+        InvalidVendorCode,
+        Failed
+    }
+}

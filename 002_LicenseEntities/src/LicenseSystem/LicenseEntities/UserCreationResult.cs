@@ -1,0 +1,10 @@
+namespace LicenseEntities
+{
+    public enum UserCreationResult
+    {
+        NoRegistrationsRemaining,
+        InvalidVendorCode,
+        UserAlreadyExists,
+        Success,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Security.Cryptography;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class Command
+  {
+    public Command()
+    {
+    }
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace LicenseEntities
+{
+  [Serializable]
+  public class Response
+  {
+    public string ErrorMessage { get; set; }
+  }
+}

@@ -1,0 +1,9 @@
+using PluginUtilities.Objects;
+
+namespace PluginInstaller.InstallerTabViewModels
+{
+    public class LaunchRhinoTab
+    {
+        public RhinoVersionInfo InstalledVersion { get; set; }
+    }
+}

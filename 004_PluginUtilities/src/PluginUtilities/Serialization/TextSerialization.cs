@@ -1,0 +1,12 @@
+namespace PluginUtilities.Serialization
+{
+    public enum TextSerializationMethod
+    {
+        Json
+    }
+
+    public enum BinarySerializationMethod
+    {
+        Bson
+    }
+}
