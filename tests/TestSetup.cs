@@ -22,3 +22,43 @@ namespace PluginInstaller.Tests
         }
     }
 }
+
+namespace PluginInstaller.Tests
+{
+    /// <summary>
+    /// A Rhino installation as the code finds it: Rhino's registry key with Install\InstallPath, and that folder.
+    /// Removed again on Dispose.
+    /// </summary>
+    internal sealed class StandInRhino : System.IDisposable
+    {
+        public string KeyPath { get; }
+        public string Folder { get; }
+
+        public StandInRhino(int majorVersion, bool withBackup = false)
+        {
+            KeyPath = $@"SOFTWARE\McNeel\Rhinoceros\{majorVersion}.0";
+            Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "StandInRhino" + majorVersion + "_" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Folder, "Plug-ins"));
+            if (withBackup)
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Folder, "MachiningPluginBackup"));
+            }
+            using (var install = LocalMachine().CreateSubKey(KeyPath + @"\Install"))
+            {
+                install.SetValue("InstallPath", Folder);
+            }
+            LocalMachine().CreateSubKey(KeyPath + @"\Plug-ins").Dispose();
+        }
+
+        public static Microsoft.Win32.RegistryKey LocalMachine()
+        {
+            return Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+        }
+
+        public void Dispose()
+        {
+            LocalMachine().DeleteSubKeyTree(KeyPath, false);
+            System.IO.Directory.Delete(Folder, true);
+        }
+    }
+}
