@@ -1,7 +1,7 @@
 using MwLoggingService;
 using PluginInstaller.Objects;
 using PluginUtilities;
-using PluginUtilities.DownloadServer;
+using static PluginUtilities.DownloadServer;
 using PluginUtilities.Objects;
 using System;
 using System.Collections.Generic;

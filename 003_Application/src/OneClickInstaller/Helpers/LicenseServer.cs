@@ -4,7 +4,7 @@ using Microsoft.Win32;
 using MwLoggingService;
 using PluginInstaller.Objects;
 using PluginUtilities;
-using PluginUtilities.DownloadServer;
+using static PluginUtilities.DownloadServer;
 using PluginUtilities.Objects;
 using System;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace PluginInstaller.Helpers
 
         private static readonly ILogger log = LogFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private static readonly string licenseServer = "licensing.pluginvendor.example";
+        private static readonly string licenseServer = Environment.GetEnvironmentVariable("MW_LICENSE_SERVER") ?? "licensing.pluginvendor.example";
         private static readonly string licensePath = @"SOFTWARE\MWRhino\Licensing\RhinoPlugin";
         private static ServiceManager serviceManager;
         private static string tokenPath => GetTokenPath();
@@ -115,8 +115,8 @@ namespace PluginInstaller.Helpers
                 if (serviceManager.SavedCredentialsLoaded)
                 {
                     authResult = serviceManager.AuthenticateWithSavedCredentials2();
-                    if (serviceManager.UserAuthentication.Equals(UserAuthenticationLevel.Normal)
-                        && serviceManager.SystemAuthentication.Equals(SystemAuthenticationLevel.Unregistered))
+                    if (serviceManager.UserAuthentication.Equals(UserAuthenticationLevel.Success)
+                        && serviceManager.SystemAuthentication.Equals(SystemAuthenticationLevel.UnknownSystemId))
                     {
                         var info = SystemIdentification.GetSystemInfo();
                         var systemHash = SystemIdentification.GenerateSystemId();
@@ -140,8 +140,8 @@ namespace PluginInstaller.Helpers
                 ShowLoginWindow();
             }
 
-            return serviceManager.UserAuthentication.Equals(UserAuthenticationLevel.Normal)
-                && serviceManager.SystemAuthentication.Equals(SystemAuthenticationLevel.Normal);
+            return serviceManager.UserAuthentication.Equals(UserAuthenticationLevel.Success)
+                && serviceManager.SystemAuthentication.Equals(SystemAuthenticationLevel.Success);
         }
 
         private static void ShowLoginWindow()

@@ -1,6 +1,6 @@
 using PluginInstaller.Objects;
 using PluginUtilities;
-using PluginUtilities.DownloadServer;
+using static PluginUtilities.DownloadServer;
 using PluginUtilities.Objects;
 using MwLoggingService;
 using System;

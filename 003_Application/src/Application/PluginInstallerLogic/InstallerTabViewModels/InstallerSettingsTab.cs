@@ -259,11 +259,11 @@ namespace PluginInstaller.InstallerTabViewModels
         {
             RhinoVersionInfo[] rhinoVersions =
             {
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_5),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_6),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_7),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_8),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_9)
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_5_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_6_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_7_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_8_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_9_x64)
             };
 
             installedRhinoVersions.Clear();
@@ -310,11 +310,11 @@ namespace PluginInstaller.InstallerTabViewModels
         {
             RhinoVersionInfo[] rhinoVersions =
             {
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_5),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_6),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_7),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_8),
-                new RhinoVersionInfo(RhinoVersionEnum.Rhino_9)
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_5_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_6_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_7_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_8_x64),
+                new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_9_x64)
             };
 
             InstalledPlugins.Clear();

@@ -238,5 +238,37 @@ namespace PluginInstaller.InstallerTabViewModels
         /// <remarks>Used in the <see cref="BoolToIndeterminateConverter"/></remarks>
         public bool ProgressBarIndeterminate => OverallState == StateType.NotStarted;
         #endregion
+
+        #region Methods
+
+        //------------------------------------------------------------------------------------------
+        /// <summary>
+        ///   Shows a progress report of the installer in the status and state of its stage.
+        /// </summary>
+        internal void Report(PluginInstaller.Objects.ReportProgressArgs args)
+        {
+            var state = args.Completed ? StateType.Completed : args.Failed ? StateType.Failed : StateType.Started;
+            switch (args.Stage)
+            {
+                case "Find Rhino Location":
+                    RhinoLocationStatus = args.Message;
+                    RhinoLocationState = state;
+                    break;
+                case "Download File List":
+                    FileDownloadStatus = args.Message;
+                    FileDownloadState = state;
+                    break;
+                case "Stop Rhino":
+                    RhinoStoppingStatus = args.Message;
+                    RhinoStoppingState = state;
+                    break;
+                case "Overall":
+                    OverallStatus = args.Message;
+                    OverallState = state;
+                    InstallationPercent = args.Progress;
+                    break;
+            }
+        }
+        #endregion
     }
 }

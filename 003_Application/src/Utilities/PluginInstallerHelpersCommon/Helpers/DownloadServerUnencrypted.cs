@@ -11,7 +11,7 @@ namespace PluginInstaller.Helpers
             return Encryption.DecryptString(DownloadServer.GetRoot_Protected(direction), key);
         }
 
-        public static string GetSpecialVersion(string specialVersionName, DownloadServer.CommunicationDirection direction, DownloadServer.Hashing hashing)
+        public static string GetSpecialVersion(string specialVersionName, DownloadServer.CommunicationDirection direction, DownloadServer.Hashing hashing = DownloadServer.Hashing.Hashed)
         {
             return Encryption.DecryptString(DownloadServer.GetSpecialVersion_Protected(specialVersionName, direction, hashing), key);
         }
