@@ -62,3 +62,58 @@ namespace PluginInstaller.Tests
         }
     }
 }
+
+namespace PluginInstaller.Tests
+{
+    /// <summary>
+    /// A plain static file server on loopback over a folder, as the download server is stood in.
+    /// </summary>
+    internal sealed class StaticFileServer : System.IDisposable
+    {
+        private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+        private readonly string root;
+
+        public string Url { get; }
+
+        public StaticFileServer(string root)
+        {
+            this.root = root;
+            Url = $"http://127.0.0.1:{TestSetup.FreePort()}/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new System.Threading.Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                System.Net.HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (System.Exception)
+                {
+                    return;
+                }
+                var path = System.IO.Path.Combine(root, System.Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+                if (System.IO.File.Exists(path))
+                {
+                    var data = System.IO.File.ReadAllBytes(path);
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                }
+                else if (!System.IO.Directory.Exists(path))
+                {
+                    context.Response.StatusCode = 404;
+                }
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+    }
+}
