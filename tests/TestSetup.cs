@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 // The tests touch the registry, environment variables, ports and static state: none runs in parallel.
@@ -21,15 +25,12 @@ namespace PluginInstaller.Tests
             return port;
         }
     }
-}
 
-namespace PluginInstaller.Tests
-{
     /// <summary>
     /// A Rhino installation as the code finds it: Rhino's registry key with Install\InstallPath, and that folder.
     /// Removed again on Dispose.
     /// </summary>
-    internal sealed class StandInRhino : System.IDisposable
+    internal sealed class StandInRhino : IDisposable
     {
         public string KeyPath { get; }
         public string Folder { get; }
@@ -37,11 +38,11 @@ namespace PluginInstaller.Tests
         public StandInRhino(int majorVersion, bool withBackup = false)
         {
             KeyPath = $@"SOFTWARE\McNeel\Rhinoceros\{majorVersion}.0";
-            Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "StandInRhino" + majorVersion + "_" + System.Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Folder, "Plug-ins"));
+            Folder = Path.Combine(Path.GetTempPath(), "StandInRhino" + majorVersion + "_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(Folder, "Plug-ins"));
             if (withBackup)
             {
-                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Folder, "MachiningPluginBackup"));
+                Directory.CreateDirectory(Path.Combine(Folder, "MachiningPluginBackup"));
             }
             using (var install = LocalMachine().CreateSubKey(KeyPath + @"\Install"))
             {
@@ -50,27 +51,24 @@ namespace PluginInstaller.Tests
             LocalMachine().CreateSubKey(KeyPath + @"\Plug-ins").Dispose();
         }
 
-        public static Microsoft.Win32.RegistryKey LocalMachine()
+        public static RegistryKey LocalMachine()
         {
-            return Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+            return RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
         }
 
         public void Dispose()
         {
             LocalMachine().DeleteSubKeyTree(KeyPath, false);
-            System.IO.Directory.Delete(Folder, true);
+            Directory.Delete(Folder, true);
         }
     }
-}
 
-namespace PluginInstaller.Tests
-{
     /// <summary>
     /// A plain static file server on loopback over a folder, as the download server is stood in.
     /// </summary>
-    internal sealed class StaticFileServer : System.IDisposable
+    internal sealed class StaticFileServer : IDisposable
     {
-        private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+        private readonly HttpListener listener = new HttpListener();
         private readonly string root;
 
         public string Url { get; }
@@ -81,29 +79,29 @@ namespace PluginInstaller.Tests
             Url = $"http://127.0.0.1:{TestSetup.FreePort()}/";
             listener.Prefixes.Add(Url);
             listener.Start();
-            new System.Threading.Thread(Serve) { IsBackground = true }.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
         }
 
         private void Serve()
         {
             while (listener.IsListening)
             {
-                System.Net.HttpListenerContext context;
+                HttpListenerContext context;
                 try
                 {
                     context = listener.GetContext();
                 }
-                catch (System.Exception)
+                catch (Exception)
                 {
                     return;
                 }
-                var path = System.IO.Path.Combine(root, System.Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
-                if (System.IO.File.Exists(path))
+                var path = Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+                if (File.Exists(path))
                 {
-                    var data = System.IO.File.ReadAllBytes(path);
+                    var data = File.ReadAllBytes(path);
                     context.Response.OutputStream.Write(data, 0, data.Length);
                 }
-                else if (!System.IO.Directory.Exists(path))
+                else if (!Directory.Exists(path))
                 {
                     context.Response.StatusCode = 404;
                 }
