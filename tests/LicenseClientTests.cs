@@ -31,6 +31,10 @@ namespace PluginInstaller.Tests
             var error = Assert.Throws<InvalidOperationException>(() => client.AuthenticateUser2("user@example.com", "secret"));
             Assert.Contains("AuthenticateUser2Command", error.Message);
             Assert.Contains("refused", error.Message);
+
+            var second = Assert.Throws<InvalidOperationException>(() => client.GetLicense("7.0"));
+            Assert.Contains("GetLicenseCommand", second.Message);
+            Assert.Contains("refused", second.Message);
         }
 
         [Fact]

@@ -658,7 +658,7 @@ namespace LicenseClient
         {
             CheckConnection();
             var compressedRequest = Compress(Serialize(command));
-            var encryptedRequest = encryptor.TransformFinalBlock(compressedRequest, 0, compressedRequest.Length);
+            var encryptedRequest = clientDESProvider.CreateEncryptor().TransformFinalBlock(compressedRequest, 0, compressedRequest.Length);
             var connectionString = GetConnectionString("sendcommand");
             var response = webClient.UploadData(connectionString, encryptedRequest);
             T result;
@@ -668,7 +668,7 @@ namespace LicenseClient
             }
             else
             {
-                var decryptedResponse = decryptor.TransformFinalBlock(response, 0, response.Length);
+                var decryptedResponse = clientDESProvider.CreateDecryptor().TransformFinalBlock(response, 0, response.Length);
                 result = Deserialize<T>(Decompress(decryptedResponse));
                 CheckResponse(result);
             }
