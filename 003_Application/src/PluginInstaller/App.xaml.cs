@@ -28,7 +28,8 @@ namespace PluginInstaller
 
         /// <summary>
         ///   Restarts elevated when needed, updates the installer when a newer one is served, then installs at once when the
-        ///   parameter file selects the Rhino version, and opens the main window otherwise.
+        ///   parameter file selects the Rhino version, unregisters the plugin without a window when it asks to, and opens the
+        ///   main window otherwise.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -58,6 +59,13 @@ namespace PluginInstaller
                     proxyTab.LoadFromRegistry();
                     var plugin = new PluginVersion { Name = Model.SpecialVersion, RhinoVersion = Model.SelectedRhinoVersion.MajorVersion };
                     Model.InstallAsync(proxyTab.GetProxy(), plugin, Model.SelectedRhinoVersion.IsBackup);
+                    return;
+                }
+
+                // The parameter file unregistered the plugin and shut down: no window, so no login either.
+                var parameters = Model.StartupArgs.ParameterFromFile;
+                if (parameters.HasSelectionMode && parameters.HasUnregisterPlugin && parameters.UnregisterPlugin)
+                {
                     return;
                 }
 

@@ -62,6 +62,12 @@ namespace PluginInstaller
             {
                 ShowInternalColumns();
             }
+
+            // The internal data (installer link, last login) fills the shown plugins late: draw the rows again.
+            if (e.PropertyName == nameof(InstallerSettingsTab.FullyRefreshingPlugins) && !SettingsTab.FullyRefreshingPlugins)
+            {
+                SettingsTab.UpdatePluginView();
+            }
         }
 
         private void ShowInternalColumns()
