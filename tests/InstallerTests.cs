@@ -209,6 +209,10 @@ namespace PluginInstaller.Tests
             FileManager.ExtractPluginVersionInfo(null, out pluginDate, out pluginHash, out jobId);
             Assert.Equal((DateTime.MinValue, "", ""), (pluginDate, pluginHash, jobId));
             Assert.Throws<FormatException>(() => FileManager.ExtractPluginVersionInfo("2301021530.def456", out _, out _, out _));
+
+            var core = Write("rhino/Plug-ins/MachiningPlugin/5axcore.dll", "");
+            File.Copy(typeof(FileManager).Assembly.Location, core, true);
+            Assert.Equal(core, FileManager.GetCoreVersionInfo(Path.Combine(folder, "rhino"), "A", false).FileName);
         }
 
         [Fact]
@@ -218,10 +222,12 @@ namespace PluginInstaller.Tests
             string Assembly(string name, string version) =>
                 $"<dependentAssembly><assemblyIdentity name=\"{name}\" publicKeyToken=\"1\" culture=\"neutral\" /><bindingRedirect oldVersion=\"0.0.0.0-{version}\" newVersion=\"{version}\" /></dependentAssembly>";
             var source = Write("plugin.config", $"<configuration><configSections /><startup><supportedRuntime version=\"v4.0\" /></startup><runtime><assemblyBinding xmlns=\"{ns}\">"
-                + Assembly("A", "2.0.0.0") + Assembly("B", "1.0.0.0") + Assembly("Microsoft.Web.WebView2.Core", "1.0.0.0") + "</assemblyBinding></runtime></configuration>");
+                + Assembly("A", "2.0.0.0") + Assembly("B", "1.0.0.0") + Assembly("Microsoft.Web.WebView2.Core", "1.0.0.0") + "</assemblyBinding></runtime>"
+                + "<appSettings><add key=\"a\" value=\"1\" /><add key=\"b\" value=\"2\" /></appSettings></configuration>");
             var target = Write("Rhino.exe.config", $"<configuration><runtime><assemblyBinding xmlns=\"{ns}\">"
-                + Assembly("A", "1.0.0.0") + Assembly("RhinoCommon", "7.0.0.0") + "</assemblyBinding></runtime></configuration>");
+                + Assembly("A", "1.0.0.0") + Assembly("RhinoCommon", "7.0.0.0") + "</assemblyBinding></runtime><appSettings><add key=\"x\" value=\"0\" /></appSettings></configuration>");
 
+            ConfigFileMerger.MergeConfigFiles(source, target);
             ConfigFileMerger.MergeConfigFiles(source, target);
 
             var doc = new XmlDocument();
@@ -234,6 +240,7 @@ namespace PluginInstaller.Tests
             Assert.NotNull(doc.SelectSingleNode("/configuration/startup"));
             Assert.Null(doc.SelectSingleNode("/configuration/configSections"));
             Assert.False(ConfigFileMerger.ConfigFileHasInvalidEntries(target));
+            Assert.Equal(new[] { "x", "a", "b" }, doc.SelectNodes("/configuration/appSettings/add").Cast<XmlElement>().Select(e => e.GetAttribute("key")));
         }
 
         [Fact]
@@ -287,6 +294,9 @@ namespace PluginInstaller.Tests
 
             model.UnregisterPlugin(rhino7.LocalMachineKey);
             Assert.Null(StandInRhino.LocalMachine().OpenSubKey(entryPath));
+
+            // A Rhino version without its key: nothing to register, and no crash
+            new InstallerModel { SelectedRhinoVersion = new RhinoVersionInfo(RhinoVersionEnum.Rhinoceros_6_x64) }.RegisterPlugin(rhino.Folder);
         }
 
         #endregion

@@ -334,7 +334,7 @@ namespace PluginInstaller.Helpers
             }
             else
             {
-                machiningPluginFolder = "C:\\Program Files\\Rhino 7\\Plug-ins\\MachiningPlugin";
+                machiningPluginFolder = Path.Combine(baseFolder, "Plug-ins", "MachiningPlugin");
             }
 
             var dll = Path.Combine(machiningPluginFolder, "5axcore.dll");

@@ -32,7 +32,7 @@ namespace PluginInstaller.Helpers
                 return;
             }
 
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath, true);
+            using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath, true);
             if (key == null) log.Debug("Could not open the registry key. Installation can't proceed.");
 
             DeleteStringRegistryKeys(key);
@@ -108,7 +108,7 @@ namespace PluginInstaller.Helpers
         /// <param name="machiningPluginFolder"></param>
         private static void UpdateRegistryValues(string machiningPluginFolder)
         {
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath, true);
+            using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath, true);
             if (key == null) return;
 
             // saving deploy_ppf.exe version in the registry for later comparison
@@ -176,7 +176,7 @@ namespace PluginInstaller.Helpers
                 startInfo.RedirectStandardError = true;
                 startInfo.RedirectStandardOutput = true;
             }
-            var process = Process.Start(startInfo);
+            using var process = Process.Start(startInfo);
             string errorList = string.Empty;
             if (isSilentMode)
             {
@@ -200,9 +200,10 @@ namespace PluginInstaller.Helpers
                 process.BeginOutputReadLine();
             }
 
-            if (!process.WaitForExit(8000))
+            if (!process.WaitForExit((int)TimeSpan.FromMinutes(10).TotalMilliseconds))
             {
                 process.Kill();
+                process.WaitForExit(); // lets the error lines still being read arrive before errorList is read
                 throw new TimeoutException("PPF Installation exceeded timeout. Check logs for errors:\n" + errorList);
             }
 
@@ -260,7 +261,7 @@ namespace PluginInstaller.Helpers
         {
             log.Debug("DeployPPFExeVersionChanged");
 
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
+            using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
             if (key == null) return true;
 
             string exeVersion = GetDeployPPFVersion(machiningPluginFolder);
@@ -278,7 +279,7 @@ namespace PluginInstaller.Helpers
         {
             log.Debug("DeployPPFIniHashChanged");
 
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
+            using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
             if (key == null) return true;
 
             string iniFilePath = Path.Combine(machiningPluginFolder, DeployPPFIniFileName);
@@ -302,7 +303,7 @@ namespace PluginInstaller.Helpers
         {
             log.Debug("IniContainsWHLAndHashChanged");
 
-            RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
+            using RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(RegistryUtility.MachiningPluginRegistryPath);
             if (key == null) return true;
 
             string iniFilePath = Path.Combine(machiningPluginFolder, DeployPPFIniFileName);

@@ -163,7 +163,9 @@ namespace PluginInstaller.Helpers
             {
                 var client = GetWebClient(proxy);
 
-                latestInstaller = Path.GetTempFileName() + ".exe";
+                latestInstaller = Path.GetTempFileName();
+                File.Delete(latestInstaller);
+                latestInstaller += ".exe";
                 string address = DownloadServerUnencrypted.GetSpecialVersion(specialVersionName, CommunicationDirection.Download, Hashing.Sha1) + "PluginInstaller.exe";
 
                 log.Debug("Download new installer from \"" + address + "\"");

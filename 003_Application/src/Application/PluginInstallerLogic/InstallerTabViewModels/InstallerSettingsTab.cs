@@ -228,7 +228,7 @@ namespace PluginInstaller.InstallerTabViewModels
 
         #region Internal 
         //-------------------------------------------------------------------------------------------------
-        internal async void WaitForRefreshingPlugins()
+        internal async Task WaitForRefreshingPlugins()
         {
             while (CurrentlyRefreshingPlugins)
             {
@@ -237,7 +237,7 @@ namespace PluginInstaller.InstallerTabViewModels
         }
 
         //-------------------------------------------------------------------------------------------------
-        internal async void WaitForFullyRefreshedPlugins()
+        internal async Task WaitForFullyRefreshedPlugins()
         {
             while (FullyRefreshingPlugins)
             {

@@ -220,6 +220,12 @@ namespace PluginInstaller.Helpers
                 {
                     var path = rootPath == null ? childElement.Name : XmlManager.CombinePath(rootPath, childElement.Name);
                     var targetChildElement = target.FindElement(path);
+                    if (targetChildElement != null && currentRoot.ChildNodes.OfType<XmlElement>().Count(e => e.Name == childElement.Name) > 1)
+                    {
+                        // Sibling elements of the same name (such as several <add> entries) are told apart by their attributes
+                        targetChildElement = targetChildElement.ParentNode.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == childElement.Name
+                            && e.Attributes.Count == childElement.Attributes.Count && childElement.Attributes.Cast<XmlAttribute>().All(a => e.GetAttribute(a.Name) == a.Value));
+                    }
 
                     if (targetChildElement == null)
                     {

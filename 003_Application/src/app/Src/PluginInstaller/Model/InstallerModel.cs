@@ -349,15 +349,15 @@ namespace PluginInstaller
                         try
                         {
                             GetFileList(); // try also to grab the filelist in order try all fallbacks that handle end of support;
-
-                            log.Warn("InterpretStartupArgs Exit State 1");
-                            throw new Exception($"The version {mode} ({StartupArgs.ParameterFromFile.SelectionMode}) is not maintained anymore but it can still be updated to the last available version.");
                         }
                         catch (Exception ex)
                         {
                             log.Warn("InterpretStartupArgs Exit State 2", ex);
                             throw new Exception($"The version {mode} ({StartupArgs.ParameterFromFile.SelectionMode}) is not maintained anymore and there is no old version available to be installed.");
                         }
+
+                        log.Warn("InterpretStartupArgs Exit State 1");
+                        throw new Exception($"The version {mode} ({StartupArgs.ParameterFromFile.SelectionMode}) is not maintained anymore but it can still be updated to the last available version.");
                     }
                 }
                 else
@@ -459,8 +459,8 @@ namespace PluginInstaller
 
         internal static string GetLocalInstallerVersion()
         {
-            var plugins = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-            var installer = plugins.OpenSubKey(RegistryUtility.PluginInstallerRegistryPath);
+            using var plugins = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+            using var installer = plugins.OpenSubKey(RegistryUtility.PluginInstallerRegistryPath);
 
             if (installer == null)
             {
@@ -508,7 +508,7 @@ namespace PluginInstaller
         {
             log.Info(@"Starting shutdown delay");
             await Task.Delay(2500);
-            Application.Current.Shutdown(0);
+            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown(0));
         }
 
         #region Handle Installation
@@ -767,7 +767,7 @@ namespace PluginInstaller
             foreach (var fromFile in files)
             {
                 var file = new FileInfo(fromFile);
-                var progress = (double)++index / files.Length;
+                var progress = 100.0 * ++index / files.Length;
 
                 ProgressReported(this, new ReportProgressArgs { Stage = @"Overall", Message = file.Name, Progress = progress });
 
@@ -1221,6 +1221,7 @@ namespace PluginInstaller
             if (SelectedRhinoVersion.LocalMachineKey == null)
             {
                 log.Debug("Couldn't find Rhino registry info");
+                return;
             }
             else
             {
