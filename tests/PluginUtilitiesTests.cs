@@ -153,6 +153,10 @@ namespace PluginInstaller.Tests
                 Assert.Equal(RhinoVersionEnum.Rhinoceros_8_x64, copy.Version);
                 Assert.Equal(new[] { 1, 2 }, copy.Numbers);
             }
+
+            var list = serializer.SerializeBinary(new List<Sample> { sample, sample }, BinarySerializationMethod.Bson);
+            Assert.Equal(2, serializer.DeserializeBinary<List<Sample>>(list, BinarySerializationMethod.Bson).Count);
+            Assert.Equal(2, ((Sample[])serializer.DeserializeBinary(list, typeof(Sample[]), BinarySerializationMethod.Bson)).Length);
         }
 
         [Fact]

@@ -39,7 +39,8 @@ namespace PluginUtilities.Objects {
         /// Rhino's install folder (the InstallPath value of the key's Install subkey).
         /// </summary>
         public string GetRhinoPath() {
-            using (RegistryKey install = LocalMachineKey?.OpenSubKey("Install")) {
+            using (RegistryKey rhinoKey = LocalMachineKey)
+            using (RegistryKey install = rhinoKey?.OpenSubKey("Install")) {
                 return install?.GetValue("InstallPath") as string
                     ?? throw new InvalidOperationException($"Rhino {Version} is not installed: no InstallPath under {RhinoKeyPath}\\Install");
             }

@@ -77,7 +77,7 @@ namespace PluginUtilities {
                 log.Trace("Check for the installed redistributables...");
                 log.Trace("Minimum expected version is: 14.34.31931");
 
-                RegistryKey registryKey =
+                using RegistryKey registryKey =
                     Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\DevDiv\VC\Servicing\14.0\RuntimeMinimum", writable: false);
                 if (registryKey == null) {
                     log.Debug("Could not find the registry key to the 2015-20xx redistributables:" + Environment.NewLine +
@@ -111,8 +111,8 @@ namespace PluginUtilities {
         }
 
         public static bool CheckNETFramework472() {
-            RegistryKey? hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey? subkey = hklm32.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
+            using RegistryKey? hklm32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            using RegistryKey? subkey = hklm32.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
             if (subkey != null) {
                 object? releaseKey = subkey.GetValue("Release");
                 if (releaseKey != null && (int)releaseKey >= 461808) {
@@ -139,7 +139,8 @@ namespace PluginUtilities {
                 log.Warn("The current process is 32 bit. It will not be able to stop 64 bit processes!");
             }
 
-            List<Process> runningProcesses = new(Process.GetProcesses());
+            Process[] allProcesses = Process.GetProcesses();
+            List<Process> runningProcesses = new(allProcesses);
             log.Debug($"Found {runningProcesses.Count} processes");
 
             runningProcesses = runningProcesses.Where(p => p.ProcessName.Contains("Rhino")).ToList();
@@ -148,9 +149,13 @@ namespace PluginUtilities {
                 log.Debug("#########################################");
                 log.Debug("ProcessName: " + process.ProcessName);
                 log.Debug("MainWindowTitle: " + process.MainWindowTitle);
-                log.Debug("FileName: " + process.MainModule.FileVersionInfo.FileName);
-                log.Debug("FileDescription: " + process.MainModule.FileVersionInfo.FileDescription);
-                log.Debug("CompanyName: " + process.MainModule.FileVersionInfo.CompanyName);
+                try {
+                    log.Debug("FileName: " + process.MainModule.FileVersionInfo.FileName);
+                    log.Debug("FileDescription: " + process.MainModule.FileVersionInfo.FileDescription);
+                    log.Debug("CompanyName: " + process.MainModule.FileVersionInfo.CompanyName);
+                }
+                catch {
+                }
                 log.Debug("#########################################");
             }
 
@@ -177,6 +182,9 @@ namespace PluginUtilities {
             });
 
             log.Debug($"Found {runningProcesses.Count} processes that have to be stopped");
+            foreach (Process process in allProcesses.Except(runningProcesses)) {
+                process.Dispose();
+            }
 
             return runningProcesses;
         }

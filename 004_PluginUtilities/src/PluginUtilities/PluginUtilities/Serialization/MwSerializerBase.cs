@@ -89,6 +89,7 @@ namespace PluginUtilities.Serialization {
             using (BsonDataReader reader = new BsonDataReader(stream)) {
                 JsonSerializer serializer = new JsonSerializer();
                 SetSerializerSettings(serializer);
+                reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(type) is JsonArrayContract;
                 var result = serializer.Deserialize(reader, type);
                 return result;
             }
@@ -103,6 +104,7 @@ namespace PluginUtilities.Serialization {
             using (BsonDataReader reader = new BsonDataReader(stream)) {
                 JsonSerializer serializer = new JsonSerializer();
                 SetSerializerSettings(serializer);
+                reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
                 var result = serializer.Deserialize<T>(reader);
                 return result;
             }

@@ -3,11 +3,14 @@ using System.Net.Http;
 namespace PluginUtilities.Web {
     public static class HttpClientSingleton {
         private static HttpClient? client;
+        private static readonly object clientLock = new();
 
         public static HttpClient Client {
             get {
-                if (client == null) {
-                    client = new HttpClient();
+                lock (clientLock) {
+                    if (client == null) {
+                        client = new HttpClient();
+                    }
                 }
 
                 return client;
