@@ -6,14 +6,9 @@ using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Windows.Forms;
 using Newtonsoft.Json;
-using Formatting = Newtonsoft.Json.Formatting;
 using MwLoggingService;
-using System.Management;
-using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using TypeNameHandling = Newtonsoft.Json.TypeNameHandling;
 
 using LicenseEntities;
 
@@ -43,8 +38,6 @@ namespace LicenseClient
         private string hostName;
         private RSACryptoServiceProvider serverRSAProvider = new RSACryptoServiceProvider();
         private TripleDESCryptoServiceProvider clientDESProvider;
-        private readonly ICryptoTransform encryptor;
-        private readonly ICryptoTransform decryptor;
         private bool useNewSerialization;
         BinaryFormatter binaryFormatter = new BinaryFormatter();
 
@@ -58,8 +51,6 @@ namespace LicenseClient
             clientDESProvider = new TripleDESCryptoServiceProvider();
             clientDESProvider.GenerateIV();
             clientDESProvider.GenerateKey();
-            encryptor = clientDESProvider.CreateEncryptor();
-            decryptor = clientDESProvider.CreateDecryptor();
         }
 
         public void Connect(byte? productId = null)
@@ -128,14 +119,12 @@ namespace LicenseClient
         public CreateAccountExResponse CreateAccount(string emailAddress, string name, string password, string company, string vendorCode)
         {
             var command = new CreateAccountExCommand { EmailAddress = emailAddress, Name = name, Password = password, Company = company, VendorCode = vendorCode };
-            var response = SendEncryptedCommand<CreateAccountExResponse>(command);
-            return response;
+            return SendEncryptedCommand<CreateAccountExResponse>(command);
         }
         public CreateAccountWithoutConfirmationResponse CreateAccountWithoutConfirmation(string emailAddress, string name, string password, string company, string vendorCode)
         {
             var command = new CreateAccountWithoutConfirmationCommand { EmailAddress = emailAddress, Name = name, Password = password, Company = company, VendorCode = vendorCode };
-            var response = SendEncryptedCommand<CreateAccountWithoutConfirmationResponse>(command);
-            return response;
+            return SendEncryptedCommand<CreateAccountWithoutConfirmationResponse>(command);
         }
         public UserConfirmationResult ConfirmAccount(string emailAddress, string password, string confirmationCode)
         {
@@ -147,8 +136,7 @@ namespace LicenseClient
         public SendConfirmationMailExResponse SendConfirmationMail(string emailAddress, string password)
         {
             var command = new SendConfirmationMailExCommand { EmailAddress = emailAddress, Password = password };
-            var response = SendEncryptedCommand<SendConfirmationMailExResponse>(command);
-            return response;
+            return SendEncryptedCommand<SendConfirmationMailExResponse>(command);
         }
         public PasswordChangeMailSendResult SendPasswordChangeConfirmationMail(string emailAddress, string name)
         {
@@ -378,7 +366,7 @@ namespace LicenseClient
                 Name = name,
                 IsDefault = isDefault
             };
-            var response = SendEncryptedCommand(command);
+            SendEncryptedCommand(command);
         }
 
         public List<string> GetListOfFeatures()
@@ -395,12 +383,12 @@ namespace LicenseClient
                 OriginalName = originalName,
                 FeatureSet = featureSet
             };
-            var response = SendEncryptedCommand(command);
+            SendEncryptedCommand(command);
         }
         public void DeleteFeatureSet(FeatureSet featureSet)
         {
             var command = new DeleteFeatureSetCommand { FeatureSet = featureSet };
-            var response = SendEncryptedCommand(command);
+            SendEncryptedCommand(command);
         }
         public Guid GetUserGUID()
         {
@@ -536,7 +524,7 @@ namespace LicenseClient
             return response.Result;
         }
         
-    [Obsolete("Use AddRhinoBuild2 instead", true)]
+        [Obsolete("Use AddRhinoBuild2 instead", true)]
         public int AddRhinoBuild(string pluginName, DateTime coreCommitTime, string coreCommitHash, string rhinoSvnVersion, int rhinoVersion, bool signed=false)
         {
             AddRhinoBuildCommand command = new AddRhinoBuildCommand() { Name = pluginName, CoreTimeStamp = coreCommitTime, CommitHash = coreCommitHash, PublishTime = DateTime.Now, RhinoSvnVersion = rhinoSvnVersion, RhinoVersion = rhinoVersion, Signed=signed };
@@ -554,7 +542,7 @@ namespace LicenseClient
         public void SetSuccessRhinoBuild(int id, bool success)
         {
             var command = new SetSuccessRhinoBuildCommand() { Id = id, Success = success };
-            var response = SendEncryptedCommand<Response>(command);
+            SendEncryptedCommand<Response>(command);
         }
         
         public int AddRhinoBuildToken(string name, string token, bool isSpecial=false)
@@ -693,8 +681,7 @@ namespace LicenseClient
 
         private string GetConnectionString(string command)
         {
-            string connectionString = string.Format(@"http://{0}/{1}/{2}", hostName, clientId, command);
-            return connectionString;
+            return string.Format(@"http://{0}/{1}/{2}", hostName, clientId, command);
         }
 
         private byte[] Decompress(byte[] data)
