@@ -105,7 +105,7 @@ namespace PluginInstaller
             {
                 if (parameters.AutoClose || parameters.SilentMode || MainWindow == null)
                 {
-                    Shutdown(InstallerModel.ApplicationExitCode);
+                    Shutdown((int)InstallerModel.ApplicationExitCode);
                 }
             });
         }

@@ -23,14 +23,14 @@ namespace PluginInstaller
 {
     internal class InstallerModel
     {
-        private static readonly ILogger log = MwLoggingService.LogFactory.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly ILogger log = LogFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private const string PluginGuid = @"724805d6-f04f-4453-ac48-a2b17822f213";
         private const string PluginInstallerBaseUrl = @"https://downloads.melderix.example/public/Rhino/PluginInstaller";
         private const string PluginInstallerManifestUrl = @"https://downloads.melderix.example/public/Rhino/PluginInstaller/CurrentVersion.txt";
 
         private readonly bool SimulateInstall;
-        internal static int ApplicationExitCode = 0;
+        internal static ApplicationExitCode ApplicationExitCode = ApplicationExitCode.Success;
         private WebProxy Proxy;
 
         internal StartupArguments StartupArgs { get; set; }
@@ -200,7 +200,7 @@ namespace PluginInstaller
                 {
                     MessageBox.Show($"Install Failed!\nYou can contact support at support-rhino@melderix.example for assistance.\n{ex.ToString()}");
                 }
-                Application.Current.Shutdown(1);
+                Application.Current.Shutdown((int)ApplicationExitCode.FailedWithError);
             }
 
             Task RunAsync(Action action, string actionName = null)
@@ -291,7 +291,7 @@ namespace PluginInstaller
                 {
                     MessageBox.Show($"Install Failed!\nYou can contact support at support-rhino@melderix.example for assistance.\n{ex.ToString()}");
                 }
-                Application.Current.Shutdown(1);
+                Application.Current.Shutdown((int)ApplicationExitCode.FailedWithError);
             }
 
             Task RunAsync(Action action, string actionName = null)
@@ -481,7 +481,7 @@ namespace PluginInstaller
             StartProcessAsAdmin("msiexec", "/i \"" + file + "\"", StartupArgs.ParameterFromFile.SilentMode);
 
             log.Info(@"Shutting down program");
-            App.Current.Shutdown(201);
+            App.Current.Shutdown((int)ApplicationExitCode.ShutdownForUpdate);
         }
 
         private void MergeAppConfigFiles()
@@ -501,14 +501,14 @@ namespace PluginInstaller
 
         private void CheckApplicationExitCode()
         {
-            if (ApplicationExitCode != 0) { Application.Current.Shutdown(ApplicationExitCode); }
+            if (ApplicationExitCode != ApplicationExitCode.Success) { Application.Current.Shutdown((int)ApplicationExitCode); }
         }
 
         private async void StartShutdownDelay()
         {
             log.Info(@"Starting shutdown delay");
             await Task.Delay(2500);
-            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown(0));
+            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown((int)ApplicationExitCode.Success));
         }
 
         #region Handle Installation
@@ -722,7 +722,7 @@ namespace PluginInstaller
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    ApplicationExitCode = 1;
+                    ApplicationExitCode = ApplicationExitCode.FailedWithError;
                     var message = "Microsoft .NET Framework 4.7.2 is not installed! Please install it before launching Rhino!";
                     var url = "https://dotnet.microsoft.com/download/dotnet-framework/net472";
                     log.Warn(message);
@@ -742,7 +742,7 @@ namespace PluginInstaller
                 
                 Application.Current.Dispatcher.Invoke(() =>
                 { 
-                    ApplicationExitCode = 1;
+                    ApplicationExitCode = ApplicationExitCode.FailedWithError;
                     var message = "Microsoft VC++ Redistributable Package is not installed or the version is too old. Please install the latest version before launching Rhino.";
                     var url = "https://docs.microsoft.com/en-us/cpp/windows/latest-supported-vc-redist?view=msvc-170";
                     log.Warn(message);
@@ -1032,7 +1032,7 @@ namespace PluginInstaller
             }
             catch (Exception err)
             {
-                ApplicationExitCode = 1;
+                ApplicationExitCode = ApplicationExitCode.FailedWithError;
                 log.Error("Exception when trying to create symbolic links", err);
                 if (!StartupArgs.ParameterFromFile.SilentMode)
                 {
@@ -1176,7 +1176,7 @@ namespace PluginInstaller
             }
             catch (Exception err)
             {
-                ApplicationExitCode = 1;
+                ApplicationExitCode = ApplicationExitCode.FailedWithError;
                 log.Error("Exception when trying to create symbolic links", err);
                 if (!StartupArgs.ParameterFromFile.SilentMode)
                 {
