@@ -1,5 +1,4 @@
 using MwLoggingService;
-using PluginInstaller.Helpers;
 using PluginInstaller.Objects;
 using PluginUtilities.Objects;
 using System;

@@ -57,7 +57,7 @@ namespace PluginInstaller.Helpers
             if (needsUpdate || !ppfFolderExists)
             {
                 log.Debug("Start executing the update");
-                int deployExitCode = ExecuteDeployPPf(machiningPluginFolder, isSilentMode);
+                int deployExitCode = ExecuteDeployPPF(machiningPluginFolder, isSilentMode);
 
                 log.Debug("Finished executing the update");
 
@@ -137,7 +137,7 @@ namespace PluginInstaller.Helpers
         /// Create and start the Process to execute the deploy_ppf.exe file
         /// </summary>
         /// <param name="machiningPluginFolder"></param>
-        private static int ExecuteDeployPPf(string machiningPluginFolder, bool isSilentMode)
+        private static int ExecuteDeployPPF(string machiningPluginFolder, bool isSilentMode)
         {
 
 

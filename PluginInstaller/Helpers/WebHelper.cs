@@ -18,13 +18,13 @@ namespace PluginInstaller.Helpers
 
         internal static WebClient GetWebClient(WebProxy proxy)
         {
-            var client = new MyWebClient();
+            var client = new TimeoutWebClient();
             if (proxy != null)
                 client.Proxy = proxy;
             return client;
         }
 
-        class MyWebClient : WebClient
+        class TimeoutWebClient : WebClient
         {
             /// <summary>
             /// Overriding the get web request method to change timeout
@@ -77,17 +77,13 @@ namespace PluginInstaller.Helpers
         {
             try
             {
-                var latestInstallerVersion = string.Empty;
-
                 var location = DownloadServerUnencrypted.GetRhinoInstallerCurrentVersion(CommunicationDirection.Download);
 
                 var client = GetWebClient(proxy);
 
                 var data = client.DownloadData(location);
 
-                latestInstallerVersion = Encoding.ASCII.GetString(data);
-
-                return latestInstallerVersion;
+                return Encoding.ASCII.GetString(data);
             }
             catch (Exception exc)
             {

@@ -440,9 +440,7 @@ namespace PluginInstaller.InstallerTabViewModels
                 return new PluginVersion[] { };
             });
 
-            IEnumerable<PluginVersion> pluginVersions = plugins;
-
-            foreach (PluginVersion p in pluginVersions)
+            foreach (PluginVersion p in plugins)
             {
                 Plugins.Add(p);
             }
@@ -458,7 +456,7 @@ namespace PluginInstaller.InstallerTabViewModels
                 {
                     try
                     {
-                        LicenseServer.UpdatePluginsWithInternalData(pluginVersions).Wait();
+                        LicenseServer.UpdatePluginsWithInternalData(plugins).Wait();
                     }
                     catch (Exception e)
                     {
