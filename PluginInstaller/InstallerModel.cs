@@ -912,7 +912,7 @@ namespace PluginInstaller
             globalSettingsFileData.CopyToolpathIntoGeolib = RegistryUtility.DeserializeObject(existingSettings, "CopyToolpathIntoGeolib", globalSettingsFileData.CopyToolpathIntoGeolib);
 
 
-            existingSettings = RegistryUtility.OpenSubKey(RegistryUtility.SimulateUserEmailOrVendorCodeSetttingsRegistryPath);
+            existingSettings = RegistryUtility.OpenSubKey(RegistryUtility.SimulateUserEmailOrVendorCodeSettingsRegistryPath);
             if (existingSettings == null)
             {
                 return globalSettingsFileData;

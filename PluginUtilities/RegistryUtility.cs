@@ -16,7 +16,7 @@ namespace PluginUtilities {
         /// </summary>
         public const string PluginInstallerRegistryPath = @"SOFTWARE\MWRhino\PluginInstaller";
 
-        public const string SimulateUserEmailOrVendorCodeSetttingsRegistryPath = @"SOFTWARE\MWRhino\MachiningPlugin\SimulateUserEmailOrVendorCode";
+        public const string SimulateUserEmailOrVendorCodeSettingsRegistryPath = @"SOFTWARE\MWRhino\MachiningPlugin\SimulateUserEmailOrVendorCode";
 
         private static readonly MwSerializerBase serializer = new();
 

@@ -73,9 +73,8 @@ namespace PluginUtilities {
             }
 
             foreach (RhinoVersionInfo? item in returnList) {
-                RhinoVersionInfo? t = item;
-                if (t != null) {
-                    log.Debug("Found Rhino installation: " + t.RhinoVersionEnum.ToString());
+                if (item != null) {
+                    log.Debug("Found Rhino installation: " + item.RhinoVersionEnum.ToString());
                 }
             }
 

@@ -51,7 +51,7 @@ namespace PluginUtilities {
                 }
             }
 
-            _ = Parallel.ForEach(fileItems, item => {
+            Parallel.ForEach(fileItems, item => {
                 if (File.Exists(item.FullPath)) {
                     item.LocalHashCode = Encryption.ComputeMD5(item.FullPath);
                 }
@@ -89,10 +89,10 @@ namespace PluginUtilities {
                     return false;
                 }
 
-                string? dotterVersion = registryKey.GetValue("Version").ToString();
-                log.Debug("Installed version is: " + dotterVersion);
+                string? dottedVersion = registryKey.GetValue("Version").ToString();
+                log.Debug("Installed version is: " + dottedVersion);
 
-                string numberStr = dotterVersion.Replace(".", string.Empty);
+                string numberStr = dottedVersion.Replace(".", string.Empty);
                 int installedVersion = int.Parse(numberStr);
 
                 if (installedVersion < expectedVersion) {

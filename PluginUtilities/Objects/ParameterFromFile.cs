@@ -208,7 +208,6 @@ namespace PluginUtilities.Objects {
 
         private void ParseParameterFile(string path) {
             if (!File.Exists(path)) return;
-            System.Reflection.PropertyInfo[] properties = GetProperties();
 
             string[] lines = File.ReadAllLines(path);
 

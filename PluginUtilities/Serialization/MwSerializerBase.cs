@@ -51,8 +51,7 @@ namespace PluginUtilities.Serialization {
 
         public string SerializeText(object o, TextSerializationMethod method) {
             if (o == null) { throw new ArgumentNullException("Object to serialize cannot be null"); }
-            string json = JsonConvert.SerializeObject(o, settings);
-            return json;
+            return JsonConvert.SerializeObject(o, settings);
         }
 
         public T DeserializeText<T>(string json, TextSerializationMethod method) {
@@ -90,8 +89,7 @@ namespace PluginUtilities.Serialization {
                 JsonSerializer serializer = new JsonSerializer();
                 SetSerializerSettings(serializer);
                 reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(type) is JsonArrayContract;
-                var result = serializer.Deserialize(reader, type);
-                return result;
+                return serializer.Deserialize(reader, type);
             }
         }
 
@@ -105,8 +103,7 @@ namespace PluginUtilities.Serialization {
                 JsonSerializer serializer = new JsonSerializer();
                 SetSerializerSettings(serializer);
                 reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
-                var result = serializer.Deserialize<T>(reader);
-                return result;
+                return serializer.Deserialize<T>(reader);
             }
         }
     }
